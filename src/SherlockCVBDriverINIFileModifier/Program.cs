@@ -69,6 +69,7 @@ namespace SherlockCVBDriverINIFileModifier
     {
       IniConfiguration iniConfiguration = new IniConfiguration (driversIniString);
       int option = 0;
+      int cvbOption = -1;
       IniConfiguration.Section section;
       // Sections are expected to run DRIVER0, DRIVER1 and so on without gaps. The first section
       // lacking NAME ends the scan, and its index is where a new entry is written.
@@ -80,7 +81,7 @@ namespace SherlockCVBDriverINIFileModifier
         {
           break;
         }
-        else if (section["FILE"].Contains ("CVBDrv.dll"))
+        else if (cvbOption < 0 && section["FILE"].Contains ("CVBDrv.dll"))
         {
           section["NAME"] = "Sherlock CVB Driver";
           section["CONFIG"] = "CVBDrv.ini";
@@ -92,8 +93,10 @@ namespace SherlockCVBDriverINIFileModifier
           {
             section["ENABLED"] = "0";
           }
-          //one driver per PC    
-          break;
+          //one driver per PC; the scan goes on only to disable the drivers after it
+          cvbOption = option;
+          if (!disableAllOtherDrivers)
+            break;
         }
         else
         {
@@ -101,14 +104,16 @@ namespace SherlockCVBDriverINIFileModifier
             section["Enabled"] = " 0";
         }
       }
+      if (cvbOption >= 0)
+        option = cvbOption;
       // If all 1000 slots are taken there is no free index, so nothing is added and false is
       // returned.
       if (option >= 1000)
       {
         return false;
       }
-      // This point is reached either at the first free slot or, after the break, at the CVB
-      // entry's own index. In the second case the same section is rewritten with the same values.
+      // This point is reached either at the first free slot or at the CVB entry's own index. In
+      // the second case the same section is rewritten with the same values.
       int driverIndexToCreateNewDriver = option;
       IniConfiguration.Section sectionNewDriver = iniConfiguration["DRIVER" + driverIndexToCreateNewDriver];
       sectionNewDriver["NAME"] = "Sherlock CVB Driver";
