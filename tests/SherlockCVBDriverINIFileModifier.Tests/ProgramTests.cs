@@ -84,7 +84,7 @@ namespace SherlockCVBDriverINIFileModifier.Tests
       Assert.Equal (changed, Run ("1", "SP7DATA64", data64, "SP7DATA", Folder (ini)));
       Assert.Equal (changed, File.ReadAllText (Ini (data64)));
       Assert.Equal (changed, Run ("1", "SP7HOME", Folder (ini)));
-      Assert.Null (Run ("1", "SP7DATA64", Folder (null), "SP7DATA", Folder (null), "SP7HOME", Folder (null)));
+      Assert.Null (Run ("1", "SP7DATA64", Folder (null), "SP7HOME", Folder (null)));
     }
   }
 }
