@@ -18,9 +18,9 @@ namespace SherlockCVBDriverINIFileModifier
       // Missing arguments leave both flags false. A non-numeric argument throws from int.Parse and
       // ends the program.
       if (args.Length > 0)
-        enableDriver = (int.Parse (args[0]) == 1) ? true : false;
+        enableDriver = int.Parse (args[0]) == 1;
       if (args.Length > 1)
-        disableOtherDrivers = (int.Parse (args[1]) == 1) ? true : false;
+        disableOtherDrivers = int.Parse (args[1]) == 1;
       string sp7data64, sp7data, sp7home;
       sp7data64 = Environment.GetEnvironmentVariable ("SP7DATA64");
       // The file under SP7DATA64 is modified in addition to any file found below, since no return
@@ -114,8 +114,7 @@ namespace SherlockCVBDriverINIFileModifier
       }
       // This point is reached either at the first free slot or at the CVB entry's own index. In
       // the second case the same section is rewritten with the same values.
-      int driverIndexToCreateNewDriver = option;
-      IniConfiguration.Section sectionNewDriver = iniConfiguration["DRIVER" + driverIndexToCreateNewDriver];
+      IniConfiguration.Section sectionNewDriver = iniConfiguration["DRIVER" + option];
       sectionNewDriver["NAME"] = "Sherlock CVB Driver";
       sectionNewDriver["FILE"] = "CVBDrv.dll";
       sectionNewDriver["CONFIG"] = "CVBDrv.ini";
