@@ -174,8 +174,7 @@ namespace Utilities.Classes
                 bool b;
                 try
                 {
-                    int z = int.Parse(s);
-                    if (z == 1) return true; else return false;
+                    return int.Parse(s) == 1;
                 }
                 catch
                 {
@@ -199,8 +198,7 @@ namespace Utilities.Classes
                 bool b;
                 try
                 {
-                    int z = int.Parse(s);
-                    if (z == 1) return true; else return false;
+                    return int.Parse(s) == 1;
                 }
                 catch
                 {
